@@ -146,7 +146,7 @@ namespace Money.Data
                 }
             }
 
-            colName = "OneofExtraPayment";
+            colName = "OneofextraPayment";
             colInfo = debtsInfo.Find((c) => colName.Equals(c.Name));
             if (colInfo == null)
             {

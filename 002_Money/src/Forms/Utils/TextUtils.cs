@@ -2,14 +2,11 @@ using System;
 
 namespace Money.Forms.Utils
 {
-    public class TextUtils
+    public static class TextUtils
     {
-        public TextUtils()
-        {
-        }
 
 
-        public static bool IsPositiveDecimal(string s, out decimal d)
+        public static bool IsPositiveDecimal(this string s, out decimal d)
         {
             string separator = System.Globalization.NumberFormatInfo.CurrentInfo.CurrencyDecimalSeparator;
             if (s == separator || s.Length == 0)

@@ -1,5 +1,3 @@
-using Money.Core.Debts;
-using Money.Core.General;
 using Money.Core.Settings;
 using Money.Utils;
 using System;

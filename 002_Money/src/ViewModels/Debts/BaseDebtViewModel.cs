@@ -1,6 +1,4 @@
-using Money.Forms.Styles;
 using Money.Models.Debts;
-using Money.Services;
 using Money.Views.Forms.Debts;
 using Xamarin.Forms;
 

@@ -5,16 +5,13 @@ using Xamarin.Forms.Xaml;
 
 using Money.Models.Debts;
 using Money.ViewModels.Debts;
-using Money.Extensions;
 using Money.Core.Settings;
-using Money.Views.Forms.Helpers;
 
 using Views = Money.Views.Forms.Debts;
 using Money.Apps.DebtFreeBox.Forms;
 using Money.Data;
-using Money.Helpers;
+using Money.Utils;
 using Money.Services.Store;
-using Money.Core.Helpers;
 
 namespace Money.Views.Forms.Debts
 {

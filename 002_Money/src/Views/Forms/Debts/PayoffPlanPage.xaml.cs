@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Money.Views.Forms.Debts
 {
-    [XamlFilePath("Views/PayoffPlan Tab/PayoffPlanPage.xaml")]
     public partial class PayoffPlanPage
     {
         PayoffPlanViewModel ViewModel;
@@ -28,6 +27,7 @@ namespace Money.Views.Forms.Debts
 
         async void PRO_Tapped(object sender, EventArgs e)
         {
+            App.TabbedPage.CurrentPage = App.TabbedPage.Children[2];
         }
     }
 }

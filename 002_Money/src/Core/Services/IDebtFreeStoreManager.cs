@@ -1,0 +1,10 @@
+using System;
+using System.Threading.Tasks;
+
+namespace Money.Core.Services
+{
+    public interface IDebtFreeStoreManager
+    {
+        Task<Tuple<bool, string>> BuyPRO();
+    }
+}
