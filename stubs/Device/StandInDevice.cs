@@ -20,7 +20,7 @@ namespace StandIn
 
         readonly List<AlertArguments> alerts = new List<AlertArguments>();
         static readonly PropertyInfo platformEnabled = typeof(VisualElement).GetProperty("IsPlatformEnabled", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-        readonly HashSet<DatePicker> hooked = new HashSet<DatePicker>();
+        readonly HashSet<Element> hooked = new HashSet<Element>();
         List<Element> shown = new List<Element>();
         DatePicker dialog;
         Page top;
@@ -184,7 +184,14 @@ namespace StandIn
             Page page = App.MainPage;
             platformEnabled.SetValue(page, true);
             while (page is IPageContainer<Page> container && container.CurrentPage != null)
+            {
+                if (page is INavigationPageController navigation && hooked.Add(page))
+                {
+                    navigation.PushRequested += Animate;
+                    navigation.PopRequested += Animate;
+                }
                 platformEnabled.SetValue(page = container.CurrentPage, true);
+            }
             if (page != top)
             {
                 mainThread.Run(() =>
@@ -195,6 +202,16 @@ namespace StandIn
                 });
             }
             Screen();
+        }
+
+        /// <summary>
+        /// A page slides in or out over the next frames, so the navigation finishes on the queue.
+        /// </summary>
+        static void Animate(object sender, NavigationRequestedEventArgs e)
+        {
+            var done = new System.Threading.Tasks.TaskCompletionSource<bool>();
+            mainThread.Post(_ => done.SetResult(true), null);
+            e.Task = done.Task;
         }
 
         public string Screen()
@@ -234,6 +251,7 @@ namespace StandIn
                 case Entry entry: lines.Add("[" + (string.IsNullOrEmpty(entry.Text) ? entry.Placeholder : entry.Text) + "]"); break;
                 case Button button: lines.Add("<" + button.Text + ">"); break;
                 case ImageButton imageButton: lines.Add("<" + ImageName(imageButton.Source) + ">"); break;
+                case Image image: lines.Add("(" + ImageName(image.Source) + ")"); break;
                 case Switch toggle: lines.Add(toggle.IsToggled ? "(on)" : "(off)"); break;
                 case DatePicker datePicker: lines.Add("{" + datePicker.Date.ToString(datePicker.Format) + "}"); break;
                 case Picker picker: lines.Add("{" + (picker.SelectedItem ?? picker.Title) + "}"); break;
