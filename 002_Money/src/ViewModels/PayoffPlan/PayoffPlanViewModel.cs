@@ -173,6 +173,9 @@ namespace Money.ViewModels.PayoffPlan
 
         void RefreshData(bool includeSnowball = false, bool includeExtraPayment = false)
         {
+            // The free version keeps its sample figures.
+            if (IsDemoMode)
+                return;
             // The change flag is set before the calculator totals are read below. Each setter then
             // notifies the view.
             DebtFreeManager.isChanged = true;
