@@ -172,18 +172,28 @@ namespace Money.Tests
         }
 
         [Fact]
-        public void T10_FastForward_MovesPastDueDebtToToday()
+        public void T10_FastForward_MovesPastDueDebtsToToday()
         {
             Phone.Home(clear: true);
-            var screen = Phone.AddDebt("Old loan", "1200", "12", "100", DateTime.Today.AddMonths(-6).ToString("yyyy-MM-dd"));
-            Assert.Equal("<icon_over_debt.png>", Phone.Rows(screen)[0].Last());
+            var sixMonthsBack = DateTime.Today.AddMonths(-6).ToString("yyyy-MM-dd");
+            Phone.AddDebt("Old loan", "1200", "12", "200", sixMonthsBack);
+            Phone.AddDebt("Old card", "3000", "5", "100", sixMonthsBack);
+            var screen = Phone.AddDebt("Old car", "2000", "6", "150", sixMonthsBack);
+            Assert.All(Phone.Rows(screen), row => Assert.Equal("<icon_over_debt.png>", row.Last()));
             Assert.Contains("\n<icon_over_debt.png>\n", screen);
             Assert.Contains("<icon_over_debt.png>  <navbar_ok.png>", Phone.Do("tap Old loan", "tap navbar_edit.png"));
 
+            // The first row's own button moves that debt alone.
             var printed = Printed(() => Phone.Do("tap navbar_cancel.png", "tap navbar_back.png", "tap icon_over_debt.png", "answer OK"));
+            var rows = Phone.Rows(Phone.Device.Screen());
+            Assert.Equal(new[] { "241.01", "<icon_over_debt.png>", "<icon_over_debt.png>" }, rows.Select(r => r[1] == "Old loan" ? r[3] : r.Last()));
+            Assert.Contains("[store] review requested", printed);
+
+            // The Debts page's own button, after the two rows' buttons, moves every debt still past due.
+            printed = Printed(() => Phone.Do("tap icon_over_debt.png #3", "answer OK"));
             screen = Phone.Device.Screen();
             Assert.DoesNotContain("icon_over_debt.png", screen);
-            Assert.NotEqual("1,200.00", Phone.Rows(screen)[0][3]);
+            Assert.Equal(new[] { "Old car 1,292.97", "Old card 2,558.84", "Old loan 241.01" }, Phone.Rows(screen).Select(r => r[1] + " " + r[3]).OrderBy(r => r));
             Assert.Contains("[store] review requested", printed);
         }
 

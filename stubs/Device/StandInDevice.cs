@@ -87,17 +87,24 @@ namespace StandIn
             }
         }
 
+        /// <summary>
+        /// Taps the first control named so, or with a trailing "#N" the Nth in the order the screen prints them.
+        /// </summary>
         public void Tap(string name) => Act(() =>
         {
-            var target = shown.OfType<Button>().FirstOrDefault(b => b.Text == name) as VisualElement
-                ?? shown.OfType<ImageButton>().FirstOrDefault(b => ImageName(b.Source) == name || ImageName(b.Source) == name + ".png");
+            var hash = name.LastIndexOf(" #", StringComparison.Ordinal);
+            var skip = 0;
+            if (hash > 0 && int.TryParse(name.Substring(hash + 2), out var nth) && nth > 0)
+                (skip, name) = (nth - 1, name.Substring(0, hash));
+            var target = shown.Where(e => e is Button b && b.Text == name || e is ImageButton i && (ImageName(i.Source) == name || ImageName(i.Source) == name + ".png"))
+                .Skip(skip).FirstOrDefault() as VisualElement;
             if (target != null)
             {
                 Enabled(target);
                 if (target is Button button) button.SendClicked(); else ((ImageButton)target).SendClicked();
                 return;
             }
-            foreach (var label in shown.OfType<Label>().Where(l => Text(l) == name))
+            foreach (var label in shown.OfType<Label>().Where(l => Text(l) == name).Skip(skip))
             {
                 for (Element e = label; e != null && !(e is Page); e = e.Parent)
                 {
