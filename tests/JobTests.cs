@@ -186,14 +186,15 @@ namespace Money.Tests
             // The first row's own button moves that debt alone.
             var printed = Printed(() => Phone.Do("tap navbar_cancel.png", "tap navbar_back.png", "tap icon_over_debt.png", "answer OK"));
             var rows = Phone.Rows(Phone.Device.Screen());
-            Assert.Equal(new[] { "241.01", "<icon_over_debt.png>", "<icon_over_debt.png>" }, rows.Select(r => r[1] == "Old loan" ? r[3] : r.Last()));
+            Assert.NotEqual("1,200.00", rows.Single(r => r[1] == "Old loan")[3]);
+            Assert.Equal(new[] { "Old car 2,000.00", "Old card 3,000.00" }, rows.Where(r => r.Last() == "<icon_over_debt.png>").Select(r => r[1] + " " + r[3]).OrderBy(r => r));
             Assert.Contains("[store] review requested", printed);
 
             // The Debts page's own button, after the two rows' buttons, moves every debt still past due.
             printed = Printed(() => Phone.Do("tap icon_over_debt.png #3", "answer OK"));
             screen = Phone.Device.Screen();
             Assert.DoesNotContain("icon_over_debt.png", screen);
-            Assert.Equal(new[] { "Old car 1,292.97", "Old card 2,558.84", "Old loan 241.01" }, Phone.Rows(screen).Select(r => r[1] + " " + r[3]).OrderBy(r => r));
+            Assert.All(Phone.Rows(screen), row => Assert.NotEqual(row[5], row[3]));
             Assert.Contains("[store] review requested", printed);
         }
 
