@@ -11,8 +11,7 @@ namespace Plugin.InAppBilling
 {
     public enum ItemType
     {
-        InAppPurchase,
-        Subscription
+        InAppPurchase
     }
 
     public class InAppBillingPurchase
@@ -42,7 +41,7 @@ namespace Plugin.InAppBilling
 
         public Task<IEnumerable<InAppBillingPurchase>> GetPurchasesAsync(ItemType itemType) =>
             Task.FromResult<IEnumerable<InAppBillingPurchase>>((File.Exists(FilePath) ? File.ReadAllLines(FilePath) : new string[0])
-                .Select(id => new InAppBillingPurchase { ProductId = id, PurchaseToken = "token-" + id }).ToList());
+                .Select(id => new InAppBillingPurchase { ProductId = id }).ToList());
 
         public Task<InAppBillingPurchase> PurchaseAsync(string productId, ItemType itemType) =>
             Task.FromResult<InAppBillingPurchase>(null);
