@@ -81,6 +81,7 @@ namespace Money.Tests
             Phone.Do("answer Ok", "type Monthly payment 100", "type Initial balance 900");
             Assert.Contains("Remaining balance should be not more than Initial balance.", Phone.Do("tap navbar_ok.png"));
             Assert.Contains("Please enter Interest.", Phone.Do("answer Ok", "type Interest 5.5.5", "type Interest ", "tap navbar_ok.png"));
+            Assert.Contains("Interest  [4.125]", Phone.Do("answer Ok", "type Interest 4.125"));
         }
 
         [Fact]

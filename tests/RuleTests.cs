@@ -33,7 +33,7 @@ namespace Money.Tests
         static DebtWithSchedule Alone(Debt debt) => PayoffScheduleCalculator.CalculateSimplePayoffSchedule(new List<Debt> { debt })[0];
 
         [Fact]
-        public void Schedule_RoundsInterestToCents_CutsLastPayment_AndStopsBelowInterest()
+        public void Schedule_RoundsInterestToCents_CutsLastPayment_StopsBelowInterest_AndAddsOneOffToFirst()
         {
             var schedule = Alone(Debt("A", 1234.56, 0.07, 500)).Schedule;
             Assert.Equal(7.20, schedule[0].Interest);
@@ -46,6 +46,10 @@ namespace Money.Tests
             var stuck = Alone(Debt("B", 1000, 0.12, 10));
             Assert.Empty(stuck.Schedule);
             Assert.Equal(Month, stuck.PayoffBy);
+
+            var oneOff = Debt("C", 1000, 0, 100);
+            oneOff.OneofextraPayment = 300;
+            Assert.Equal(new double[] { 400, 100, 100, 100, 100, 100, 100 }, Alone(oneOff).Schedule.Select(p => p.Amount));
         }
 
         [Theory]
@@ -69,6 +73,30 @@ namespace Money.Tests
             Assert.True(PayoffScheduleCalculator.InterestSaved > 0);
             Assert.Equal(plan.Max(d => d.PayoffBy), PayoffScheduleCalculator.FreeBy);
             Assert.Equal((alone.Max(d => d.PayoffBy) - PayoffScheduleCalculator.FreeBy).TotalDays / 365.0, PayoffScheduleCalculator.YearsSaved, 6);
+        }
+
+        [Fact]
+        public void Snowball_RollsEarlierPayoffsIntoTargetInPayoffOrder_AndNothingFromDebtDeletedBeforeItsTurn()
+        {
+            Settings.CurrentStrategy = Settings.HIGHEST_INTEREST_FIRST;
+            List<Debt> Debts(bool withDeleted)
+            {
+                var debts = new List<Debt> { Debt("Target", 9000, 0.10, 100), Debt("Early target", 1000, 0.01, 100), Debt("Early payoff", 500, 0.01, 200) };
+                debts[1].TargetPayoffDate = Month.AddMonths(2);
+                debts[2].TargetPayoffDate = Month.AddMonths(8);
+                if (withDeleted)
+                    debts.Add(new Debt { Name = "Deleted", RemainingBalance = 1500, EditedBalance = 1500, Interest = 0.01, TargetMonthlyPayment = 150,
+                        BalanceDate = Month, StartDate = Month, IsDeleted = true, DeletionDate = Month.AddMonths(1) });
+                for (int i = 0; i < debts.Count; i++)
+                    debts[i].ID = i + 1;
+                return debts;
+            }
+
+            var plan = PayoffScheduleCalculator.CalculatePayoffSchedule(Debts(false), true);
+            Assert.Equal(new[] { 2, 3 }, plan[0].Snowballs.Select(s => s.ParentDebtID).OrderBy(id => id));
+
+            var withDeleted = PayoffScheduleCalculator.CalculatePayoffSchedule(Debts(true), true);
+            Assert.Equal(plan[0].Schedule.Select(p => p.Amount), withDeleted[0].Schedule.Select(p => p.Amount));
         }
 
         [Fact]
@@ -112,14 +140,16 @@ namespace Money.Tests
         }
 
         [Fact]
-        public void Database_UpgradesOlderFileOnce_ThenKeepsIds()
+        public void Database_UpgradesOlderFileKeepingIdsAndPayments_ThenStoresNewDebtsPayments()
         {
             var file = Path.Combine(Directory.CreateTempSubdirectory("money-db-").FullName, "DebtDB.db3");
             using (var old = new SQLiteConnection(file, false))
             {
                 old.Execute("CREATE TABLE Debt (ID integer primary key autoincrement not null, Name varchar, RemainingBalance float, BalanceDate varchar, Interest float)");
-                old.Execute("INSERT INTO Debt (Name, RemainingBalance, BalanceDate, Interest) VALUES (?, 700, ?, 0.1)", "Old", Month);
-                old.Execute("INSERT INTO Debt (Name, RemainingBalance, BalanceDate, Interest) VALUES (?, 50, ?, 0.1)", "Paid", Month);
+                old.Execute("INSERT INTO Debt (ID, Name, RemainingBalance, BalanceDate, Interest) VALUES (3, ?, 700, ?, 0.1)", "Old", Month);
+                old.Execute("INSERT INTO Debt (ID, Name, RemainingBalance, BalanceDate, Interest) VALUES (5, ?, 50, ?, 0.1)", "Paid", Month);
+                old.CreateTable<Payment>();
+                old.Insert(new Payment { DebtID = 3, IsActual = true, Amount = 100 });
             }
 
             int id;
@@ -127,11 +157,16 @@ namespace Money.Tests
             {
                 var debt = upgraded.GetDebtsWithTransactions().First();
                 Assert.Equal(("Old", 700.0, 700.0, Month, true), (debt.Name, debt.RemainingBalance, debt.EditedBalance, debt.StartDate, debt.Isoneofextra));
+                Assert.Equal(100, debt.Transactions.Single().Amount);
                 upgraded.DeleteDebt(debt);
                 id = upgraded.GetDebtsWithTransactions().Single().ID;
             }
             using (var reopened = new DebtDatabase(file))
+            {
                 Assert.Equal(id, reopened.GetDebtsWithTransactions().Single().ID);
+                var added = reopened.SaveDebtWithTransactions(new Debt { Name = "New", Transactions = { new Payment { Amount = 20 } } });
+                Assert.Equal(20, reopened.GetDebtWithTransactions(added).Transactions.Single().Amount);
+            }
         }
     }
 }

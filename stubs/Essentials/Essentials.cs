@@ -99,6 +99,10 @@ namespace Xamarin.Essentials
         public List<string> To { get; set; }
     }
 
+    public class FeatureNotSupportedException : NotSupportedException
+    {
+    }
+
     public static class Email
     {
         public static Task ComposeAsync(EmailMessage message)

@@ -71,13 +71,12 @@ namespace Money.Data
                 this.CreateTable<Debt>();
                 foreach (var d in debts)
                 {
-                    // ID is reset to 0 so that SaveDebt inserts instead of updates. Each debt gets
-                    // a new ID, so any Payment rows that point to the old DebtID no longer match.
-                    d.ID = 0;
+                    // Each debt goes back under its own ID, so Payment rows that point to its
+                    // DebtID still match.
                     // Older rows had no start date, so the balance date becomes the start of the
                     // schedule.
                     d.StartDate = d.BalanceDate;
-                    SaveDebt(d);
+                    InsertOrReplace(d);
                 }
             }
             colName = "EditedBalance";
@@ -90,11 +89,10 @@ namespace Money.Data
                 this.CreateTable<Debt>();
                 foreach (var d in debts)
                 {
-                    d.ID = 0;
                     // Starts the edited balance at the stored remaining balance, so an untouched
                     // debt shows the same figure.
                     d.EditedBalance = d.RemainingBalance;
-                    SaveDebt(d);
+                    InsertOrReplace(d);
                 }
             }
             colName = "Drift";
@@ -107,9 +105,8 @@ namespace Money.Data
                 this.CreateTable<Debt>();
                 foreach (var d in debts)
                 {
-                    d.ID = 0;
                     d.Drift = 0;
-                    SaveDebt(d);
+                    InsertOrReplace(d);
                 }
             }
             colName = "IsDeleted";
@@ -122,9 +119,8 @@ namespace Money.Data
                 this.CreateTable<Debt>();
                 foreach (var d in debts)
                 {
-                    d.ID = 0;
                     d.IsDeleted = false;
-                    SaveDebt(d);
+                    InsertOrReplace(d);
                 }
             }
 
@@ -138,11 +134,10 @@ namespace Money.Data
                 this.CreateTable<Debt>();
                 foreach (var d in debts)
                 {
-                    d.ID = 0;
                     // MinValue marks "not deleted yet". DebtFreeManager.SaveDebt uses MinValue the
                     // same way for an unset StartDate.
                     d.DeletionDate = DateTime.MinValue;
-                    SaveDebt(d);
+                    InsertOrReplace(d);
                 }
             }
 
@@ -156,9 +151,8 @@ namespace Money.Data
                 this.CreateTable<Debt>();
                 foreach (var d in debts)
                 {
-                    d.ID = 0;
                     d.OneofextraPayment = d.OneofextraPayment;
-                    SaveDebt(d);
+                    InsertOrReplace(d);
                 }
             }
 
@@ -172,11 +166,10 @@ namespace Money.Data
                 this.CreateTable<Debt>();
                 foreach (var d in debts)
                 {
-                    d.ID = 0;
                     // Rows migrated here are marked true, even though a newly created Debt may
                     // default differently.
                     d.Isoneofextra = true;
-                    SaveDebt(d);
+                    InsertOrReplace(d);
                 }
             }
 
@@ -277,9 +270,8 @@ namespace Money.Data
                 else
                 {
                     result = Insert(item);
-                    // Insert's result is used as the ID here. SaveDebt returns that same value
-                    // without treating it as an ID.
-                    item.ID = result;
+                    // Insert sets the new ID on the item; that ID is returned, as on update.
+                    result = item.ID;
                 }
 
                 //Save transactions

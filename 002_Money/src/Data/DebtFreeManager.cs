@@ -161,9 +161,8 @@ namespace Money.Data
                 // Analytics.
                 if (isNewDebt)
                 {
-                    // Reading Debts recalculates the schedule here, because isChanged was just
-                    // set.
-                    AppAnalytics.LogEvent("Debt Insert " + Debts.Count.ToString(), "Name", d.Name, "Balance", d.RemainingBalance.ToString("F"));
+                    // Counted from the stored list, so the change flag stays set for the return.
+                    AppAnalytics.LogEvent("Debt Insert " + SimpleDebts.Count.ToString(), "Name", d.Name, "Balance", d.RemainingBalance.ToString("F"));
                 }
                 else
                 {

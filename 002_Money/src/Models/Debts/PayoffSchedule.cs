@@ -403,15 +403,16 @@ namespace Money.Models.Debts
 
                 if (findRemainingDebts != null && findRemainingDebts.Count > 0)
                 {
-                    // Debts sharing the earliest target payoff date are added together in one
-                    // pass.
-                    var minDate = findRemainingDebts.Min(d => d.TargetPayoffDate);
+                    // Debts paying off in the earliest payoff month are added together in one
+                    // pass, so the next pass starts after that month.
+                    var minDate = findRemainingDebts.Min(d => CalculateDebtPayoffSchedule(d, null).PayoffBy);
+                    minDate = new DateTime(minDate.Year, minDate.Month, 1);
 
-                    foreach (var item in findRemainingDebts.Where(d => d.TargetPayoffDate == minDate))
+                    foreach (var item in findRemainingDebts.Where(d => CalculateDebtPayoffSchedule(d, null).PayoffBy < minDate.AddMonths(1)))
                     {
                         var debtWithSchedule = CalculateDebtPayoffSchedule(item, null);
 
-                        latestCheckedEarliestDebtPayoffDate = debtWithSchedule.PayoffBy;
+                        latestCheckedEarliestDebtPayoffDate = minDate;
 
                         if (item.IsAdded == false)
                         {
@@ -543,8 +544,8 @@ namespace Money.Models.Debts
                         }
 
                         // A snowball from a deleted debt keeps feeding this schedule up to the
-                        // month of its deletion date; after that its extra payment is taken back
-                        // out once.
+                        // month of its deletion date; after that its extra payment, if it was
+                        // added, is taken back out once.
                         if (!item.IsDeleted ||
                             new DateTime(item.DeletionDate.Year, item.DeletionDate.Month, 1) >= currDate)
                         {
@@ -591,7 +592,7 @@ namespace Money.Models.Debts
                                 }
                             }
                         }
-                        else if (!item.IsRemoved && monthlyPayment > item.ExtraPayment)
+                        else if (!item.IsRemoved && (item.IsAdded || item.IsMigrationAdded) && monthlyPayment > item.ExtraPayment)
                         {
                             monthlyPayment = monthlyPayment - item.ExtraPayment; // decrease from total to put it on account
                             // Removing a deleted debt's snowball never lowers the payment below
@@ -651,6 +652,12 @@ namespace Money.Models.Debts
                 }
                 else
                 {
+                    // The one-off extra payment goes into the first month here too.
+                    if (pay == 0)
+                    {
+                        monthlyPayment += oneOffAmount;
+                    }
+
                     var interest = Math.Round(balance * monthlyInterestRate, 2);
                     var principal = monthlyPayment - interest;
 
@@ -661,6 +668,12 @@ namespace Money.Models.Debts
                     }
 
                     var currentPayment = monthlyPayment;
+                    if (pay == 0)
+                    {
+                        monthlyPayment -= oneOffAmount;
+                        pay = 1;
+                    }
+
                     if (principal > balance)
                     {
                         principal = balance;

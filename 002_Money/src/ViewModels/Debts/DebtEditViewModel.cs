@@ -144,7 +144,7 @@ namespace Money.ViewModels.Debts
             }
             if (Decimal.TryParse(s, out d))
             {
-                if (d >= 0 && Decimal.Remainder(d, new Decimal(0.01)) == 0)
+                if (d >= 0 && Decimal.Remainder(d, new Decimal(0.001)) == 0)
                     return true;
                 d = 0;
                 return false;

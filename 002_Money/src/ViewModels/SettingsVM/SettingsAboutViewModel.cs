@@ -80,11 +80,18 @@ namespace Money.ViewModels.SettingsVM
         async void SendSupportEmail()
         {
             var appInfo = DorvaDexInfo.GetRegistry(Device.RuntimePlatform == Device.iOS)[Core.Settings.Settings.ThisApp];
-            await Xamarin.Essentials.Email.ComposeAsync(new EmailMessage
+            try
             {
-                Subject = appInfo.EmailSubject,
-                To = new List<string> { appInfo.Email }
-            });
+                await Xamarin.Essentials.Email.ComposeAsync(new EmailMessage
+                {
+                    Subject = appInfo.EmailSubject,
+                    To = new List<string> { appInfo.Email }
+                });
+            }
+            catch (FeatureNotSupportedException)
+            {
+                // No mail client on this device: there is nothing to compose with.
+            }
         }
 
     }

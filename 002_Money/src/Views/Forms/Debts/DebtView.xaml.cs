@@ -29,7 +29,7 @@ namespace Money.Views.Forms.Debts
                 float lineStrokeWidth = 8 * scale;
                 float size = 76 * scale;
 
-                SKPaint pathFill = new SKPaint
+                using SKPaint pathFill = new SKPaint
                 {
                     Style = SKPaintStyle.Stroke,
                     Color = Color.FromHex("#e6e8eb").ToSKColor(),
@@ -37,7 +37,7 @@ namespace Money.Views.Forms.Debts
                     StrokeCap = SKStrokeCap.Square
                 };
 
-                SKPaint pathLine = new SKPaint
+                using SKPaint pathLine = new SKPaint
                 {
                     Style = SKPaintStyle.Stroke,
                     Color = Color.FromHex("#54b6ba").ToSKColor(),
@@ -52,14 +52,14 @@ namespace Money.Views.Forms.Debts
 
                 var arcPercent = ((DebtWithSchedule)this.BindingContext).PaidProgress;
 
-                SKPath pathLineFill = new SKPath();
+                using SKPath pathLineFill = new SKPath();
                 // Starts at 12 o'clock (-90°). The grey arc covers the paid fraction and the teal
                 // arc covers the rest. With progress 0.25, grey spans 0–90° and teal 90–360°.
                 pathLineFill.AddArc(oval, -90, 360 * arcPercent);
                 canvas.DrawPath(pathLineFill, pathFill);
 
 
-                SKPath pathLineProgress = new SKPath();
+                using SKPath pathLineProgress = new SKPath();
                 pathLineProgress.AddArc(oval, -90 + 360 * arcPercent, 360 * (1 - arcPercent));
                 canvas.DrawPath(pathLineProgress, pathLine);
             }
